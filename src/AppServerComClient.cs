@@ -122,18 +122,18 @@ namespace AppServerBridge
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] x;
-            // Anything that is not DBNull is cast straight to object[]; any other non-array value
-            // makes the cast throw, and the general handler reports it as a COMException.
-            if (!(Data is System.DBNull))
-                x = (object[])Data;
-            else
-            {
-                x = new object[1];
-                x[0] = "";
-            }
+            object[] x = null;
             try
             {
+                // Anything that is not DBNull is cast straight to object[]; any other non-array value
+                // makes the cast throw, and the general handler reports it as a COMException.
+                if (!(Data is System.DBNull))
+                    x = (object[])Data;
+                else
+                {
+                    x = new object[1];
+                    x[0] = "";
+                }
                 return com.AS_DataRequest(ProviderName, x);
             }
             catch (FaultException f)
