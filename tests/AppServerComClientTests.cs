@@ -7,7 +7,6 @@ using System.ServiceModel;
 using System.Text;
 using System.Threading;
 using AppServer;
-using AppServerBridge;
 using Xunit;
 
 namespace AppServerBridge.Tests
