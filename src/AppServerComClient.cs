@@ -46,22 +46,16 @@ namespace AppServerBridge
             }
             catch (CommunicationException c)
             {
-                // Reconnects with the address values and login data saved earlier, then repeats
-                // the update once. If the retry fails too, that exception leaves the method
-                // unwrapped, not as a COMException.
+                // Reconnects with the address values and login data saved earlier, but does not
+                // repeat the update: the server may already have applied the delta, as in
+                // AS_Execute. The failure comes back as a COMException.
                 InicializaServer();
-                var d = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (d == null)
-                    return DBNull.Value;
-                return d;
+                throw new COMException(c.GetType().FullName + c.Message);
             }
             catch (TimeoutException t)
             {
                 InicializaServer();
-                var d = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (d == null)
-                    return DBNull.Value;
-                return d;
+                throw new COMException(t.GetType().FullName + t.Message);
 
             }
             catch (Exception e)
@@ -342,7 +336,8 @@ namespace AppServerBridge
         {
             Set_Appserver(g_valueA, g_valueB);
             //Se vuelve a conectar
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            //Un login que no llega al servidor devuelve 0 y deja (object)0 en los datos de salida
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
 
@@ -354,6 +349,9 @@ namespace AppServerBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            //Se libera el canal anterior, que ya no se usará
+            if (com != null)
+                ((IClientChannel)com).Abort();
             var dsc = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB);
             com = dsc.Channel;
         }
@@ -502,23 +500,15 @@ namespace AppServerBridge
             }
             catch (CommunicationException c)
             {
-                // A timeout or lost connection triggers one reconnect and a second run of the
-                // statement, so a statement that already ran on the server can run twice.
+                // A timeout or lost connection triggers one reconnect, but the statement is not
+                // run again, because the server may already have run it.
                 InicializaServer();
-                var d = (object[])pDataIN;
-                object[] g;
-                int h = com.EjecutarSQL(d, out g, out pStError);
-                pDataOUT = g;
-                return h;
+                throw new COMException(c.GetType().FullName + "  " + c.Message);
             }
             catch (TimeoutException t)
             {
                 InicializaServer();
-                var d = (object[])pDataIN;
-                object[] g;
-                int h = com.EjecutarSQL(d, out g, out pStError);
-                pDataOUT = g;
-                return h;
+                throw new COMException(t.GetType().FullName + "  " + t.Message);
             }
             catch (Exception e)
             {

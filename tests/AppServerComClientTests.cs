@@ -176,19 +176,40 @@ namespace AppServerBridge.Tests
             int count;
             Object ownerData = null;
             LoseConnection();
-            Assert.Equal(DBNull.Value, client.AS_ApplyUpdates("Orders", new byte[] { 1 }, -1, out count, ref ownerData));
-            Assert.Equal("ProgramLogin(\"ana\", \"secret\")", Received().First());
-
-            LoseConnection();
             Object parameters = "";
-            Assert.Equal(new byte[] { 1 }, client.AS_GetRecords("Orders", -1, out count, 0, "", ref parameters, ref ownerData));
-            Assert.Equal("ProgramLogin(\"ana\", \"secret\")", Received().First());
+            Assert.Equal(new byte[0], client.AS_GetRecords("Orders", -1, out count, 0, "", ref parameters, ref ownerData));
+            Assert.Equal(new[] { "ProgramLogin(\"ana\", \"secret\")", "AS_GetRecords(\"Orders\", -1, 0, \"\", [\"\"], null)" }, Received());
+
+            // A server that reads the client's first bytes and closes: the login inside the reconnect fails too
+            Thread.Sleep(300);
+            host.Abort();
+            var dropping = new TcpListener(IPAddress.Loopback, port);
+            dropping.Start();
+            dropping.BeginAcceptSocket(r =>
+            {
+                var socket = dropping.EndAcceptSocket(r);
+                socket.Receive(new byte[100]);
+                socket.Close();
+            }, null);
+            Assert.Throws<COMException>(() => client.AS_GetRecords("Orders", -1, out count, 0, "", ref parameters, ref ownerData));
+            dropping.Stop();
+        }
+
+        [Fact]
+        public void CallsThatMayHaveRunAreReconnectedButNotRepeated()
+        {
+            Connect();
+            int count;
+            Object ownerData = null;
+            LoseConnection();
+            Assert.Throws<COMException>(() => client.AS_ApplyUpdates("Orders", new byte[] { 1 }, -1, out count, ref ownerData));
+            Assert.Equal(new[] { "ProgramLogin(\"ana\", \"secret\")" }, Received());
 
             LoseConnection();
             Object dataOut;
             String error;
-            Assert.Equal(0, client.EjecutarSQL(new Object[] { "select 1" }, out dataOut, out error));
-            Assert.Equal("ProgramLogin(\"ana\", \"secret\")", Received().First());
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new Object[] { "select 1" }, out dataOut, out error));
+            Assert.Equal(new[] { "ProgramLogin(\"ana\", \"secret\")" }, Received());
         }
 
         [Fact]
