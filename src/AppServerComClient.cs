@@ -265,9 +265,9 @@ namespace AppServerBridge
                 g_data_in = p_data_in;
                 var pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int pStError = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int status = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
-                return pStError;
+                return status;
             }
             catch (FaultException f)
             {
