@@ -275,13 +275,13 @@ namespace AppServerBridge
             }
             catch (CommunicationException c)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = c.Message;
                 return 0;
             }
             catch (TimeoutException t)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = t.Message;
                 return 0;
             }
@@ -336,7 +336,7 @@ namespace AppServerBridge
         {
             Set_Appserver(g_valueA, g_valueB);
             //Se vuelve a conectar
-            //Un login que no llega al servidor devuelve 0 y deja (object)0 en los datos de salida
+            //Un login que no llega al servidor devuelve 0 y deja 0 en los datos de salida
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
@@ -438,8 +438,7 @@ namespace AppServerBridge
             try
             {
                 var x = (object[])pDataIN;
-                int t = com.GenerarRMT(x);
-                return t;
+                return com.GenerarRMT(x);
             }
             catch (FaultException f)
             {
