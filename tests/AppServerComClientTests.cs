@@ -12,7 +12,7 @@ using Xunit;
 namespace AppServerBridge.Tests
 {
     /// <summary>
-    /// Each job of AppServerComClient, called as the COM client does, against the stand-in
+    /// Each call of AppServerComClient, made as the COM client does, against the stand-in
     /// application server opened in this process on a free loopback port.
     /// </summary>
     public class AppServerComClientTests : IDisposable
